@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Interop;
+using System.Diagnostics;
+
+namespace ValroVo.Tools
+{
+    internal class WindowsHelper
+    {
+        /// <summary>
+        /// 由窗体获取句柄，用于作为新窗口的非模式窗口
+        /// </summary>
+        internal static IntPtr GetIntPtr(Window window)
+        {
+            WindowInteropHelper helper = new WindowInteropHelper(window);
+
+            return helper.Handle;
+        }
+
+        /// <summary>
+        /// Matches any process named "revit" in any casing.
+        /// </summary>
+        internal static bool IsRevitProcessExist()
+        {
+            return IsProcessExist("revit");
+        }
+
+        internal static bool IsProcessExist(string processName)
+        {
+
+            // Matching ignores case and compares the bare process name without ".exe"; this
+            // enumerates every process on each call.
+            var processes = (from p in Process.GetProcesses().ToList()
+                             where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
+                             select p).Count();
+
+            return processes > 0;
+        }
+
+        /// <summary>
+        /// Returns 0 when none match; the name says "Is" but the result is a count.
+        /// </summary>
+        internal static int IsProcessCount(string processName)
+        {
+
+            var processes = (from p in Process.GetProcesses().ToList()
+                             where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
+                             select p).Count();
+
+            return processes;
+        }
+    }
+}
