@@ -162,6 +162,7 @@ namespace ValroVo
                 SetTip("开始下载和部署");
                 string savePath = Path.Combine(Path.GetTempPath(), "aidataagent", "download", "aidataagent.zip");
                 IOHelper.SetFilePath(savePath, true);
+                IsDownload = false;
                 DownloaderHelper downloader = new DownloaderHelper();
                 downloader.StartDownloadTaskAsync(new Uri(zipFileUrl), savePath, progress =>
                 {
