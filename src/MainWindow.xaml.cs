@@ -174,8 +174,10 @@ namespace ValroVo
                             return;
                         }
                         IsDownload = true;
-                        InstallPack(savePath);
-                        SetTip("已完成部署，可关闭安装窗口");
+                        if (InstallPack(savePath))
+                        {
+                            SetTip("已完成部署，可关闭安装窗口");
+                        }
                     }
                 });
             }
@@ -195,8 +197,10 @@ namespace ValroVo
             {
                 AllUninstall();
                 Thread.Sleep(1000);
-                InstallPack(zipFilePath);
-                SetTip("已完成部署，可关闭安装窗口");
+                if (InstallPack(zipFilePath))
+                {
+                    SetTip("已完成部署，可关闭安装窗口");
+                }
             }
             catch (Exception ex)
             {
@@ -263,6 +267,11 @@ namespace ValroVo
                 if (!DeleteFile(addinPath, out isUse))
                 {
                     failed += string.Format(" {0}_addin", year);
+                }
+                if (isUse)
+                {
+                    ReTs.Ts(addinPath + "文件被占用，卸载失败并结束卸载工作", this);
+                    return;
                 }
                 addinPath = Path.Combine(addinsDir, year.ToString(), "!!!!!!MiraLiaDataAgent.addin");
                 if (!DeleteFile(addinPath, out isUse))

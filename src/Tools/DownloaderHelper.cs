@@ -98,6 +98,12 @@ namespace ValroVo.Tools
         /// </summary>
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            //下载出错时提示错误，不算完成
+            if (e.Error != null)
+            {
+                ReTs.TsException(e.Error);
+                return;
+            }
             //指示已完成
             IsCompleted = true;
         }

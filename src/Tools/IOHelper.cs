@@ -176,7 +176,7 @@ namespace ValroVo.Tools
         #endregion
         #region 获取指定目录及子目录下所有的文件、文件夹
         /// <summary>
-        /// 获取指定目录及子目录下所有的文件、文件夹
+        /// 获取指定目录及子目录下所有的文件（不含.lab文件）、文件夹
         /// </summary>
         /// <param name="directoryPath">指定目录的路径</param>
         internal static List<string> GetPathAllFiles(string directoryPath)
@@ -196,7 +196,7 @@ namespace ValroVo.Tools
                 {
                     for (int i = 0; i < files.Length; i++)
                     {
-                        if (Path.GetFileNameWithoutExtension(files[i]) != ".lab")
+                        if (Path.GetExtension(files[i]).ToLower() != ".lab")
                         {
                             lstDirsAndFiles.Add(directoryPath + "\\" + Path.GetFileName(files[i]));
                         }
