@@ -84,12 +84,11 @@ namespace ValroVo.Tools
         private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             //已完成的大小
-            double received = double.Parse(e.BytesReceived.ToString());
+            double received = e.BytesReceived;
             //文件的总大小
-            double total = double.Parse(e.TotalBytesToReceive.ToString());
+            double total = e.TotalBytesToReceive;
             //计算进度百分比
-            double progressPercentage = received / total * 100;
-            ProgressPercentage = progressPercentage;
+            ProgressPercentage = received / total * 100;
             ProgressAction.Invoke(ProgressPercentage);
         }
 
