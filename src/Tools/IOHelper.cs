@@ -119,8 +119,8 @@ namespace ValroVo.Tools
                 }
                 else
                 {
-                    int commentExist = GetPathAllFiles(dir).Where(file => IsFileInUse(file)).Count();
-                    if (commentExist > 0)
+                    int inUseCount = GetPathAllFiles(dir).Where(file => IsFileInUse(file)).Count();
+                    if (inUseCount > 0)
                     {
                         return true;
                     }

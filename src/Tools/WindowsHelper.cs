@@ -31,24 +31,24 @@ namespace ValroVo.Tools
 
             // Matching ignores case and compares the bare process name without ".exe"; this
             // enumerates every process on each call.
-            var processes = (from p in Process.GetProcesses().ToList()
-                             where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
-                             select p).Count();
+            var processCount = (from p in Process.GetProcesses()
+                                where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
+                                select p).Count();
 
-            return processes > 0;
+            return processCount > 0;
         }
 
         /// <summary>
-        /// Returns 0 when none match; the name says "Is" but the result is a count.
+        /// Returns 0 when none match.
         /// </summary>
-        internal static int IsProcessCount(string processName)
+        internal static int GetProcessCount(string processName)
         {
 
-            var processes = (from p in Process.GetProcesses().ToList()
-                             where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
-                             select p).Count();
+            var processCount = (from p in Process.GetProcesses()
+                                where p.ProcessName.ToLower() == processName.ToLower()   // 根据进程名过滤
+                                select p).Count();
 
-            return processes;
+            return processCount;
         }
     }
 }
