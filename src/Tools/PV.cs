@@ -37,8 +37,7 @@ namespace ValroVo.Tools
                 try
                 {
                     if (thisUserAppDataDir != string.Empty) return thisUserAppDataDir;
-                    string newValue = GetThisUserAppDataDir();
-                    return thisUserAppDataDir = newValue;
+                    return thisUserAppDataDir = GetThisUserAppDataDir();
                 }
                 catch
                 {
@@ -52,7 +51,7 @@ namespace ValroVo.Tools
         {
             try
             {
-                return Path.Combine(ThisUserAppDataDir, $@"Autodesk\Revit\Addins\");
+                return Path.Combine(ThisUserAppDataDir, @"Autodesk\Revit\Addins\");
             }
             catch
             {
@@ -70,8 +69,7 @@ namespace ValroVo.Tools
                 try
                 {
                     if (thisUserAddinsDir != string.Empty) return thisUserAddinsDir;
-                    string newValue = GetThisUserAddinsDir();
-                    return thisUserAddinsDir = newValue;
+                    return thisUserAddinsDir = GetThisUserAddinsDir();
                 }
                 catch
                 {
