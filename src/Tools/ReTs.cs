@@ -55,10 +55,10 @@ namespace ValroVo.Tools
             _ = MessageBoxTimeout(intPtr, tipStr, "提示" + s + "s关闭", 0, 0, time);
         }
         /// <summary>
-        /// 弹出消而且失
+        /// 弹出而且消失
         /// </summary>
         /// <param name="message"></param>
-        /// <param name="owner"></param>
+        /// <param name="window"></param>
         /// <param name="maxTime">最大存在时间</param>
         /// <param name="minTime">最小存在时间</param>
         internal static void TsTimeout(object message, Window window, int maxTime, int minTime = 1500)
@@ -95,7 +95,7 @@ namespace ValroVo.Tools
         /// <summary>
         /// 当前
         /// </summary>
-        /// <param name="message"></param>
+        /// <param name="question"></param>
         /// <param name="owner"></param>
         internal static bool TsQuestion(string question, Window owner)
         {
