@@ -33,7 +33,7 @@ namespace ValroVo
         #region 按钮事件
         private void Button_Install_Click(object sender, RoutedEventArgs e)
         {
-            if (InstallFileIsUser())
+            if (InstallFileIsInUse())
             {
                 ReTs.Ts(tipStr + "所以不能部署", this);
                 return;
@@ -54,7 +54,7 @@ namespace ValroVo
 
         private void Button_InstallByLocal_Click(object sender, RoutedEventArgs e)
         {
-            if (InstallFileIsUser())
+            if (InstallFileIsInUse())
             {
                 ReTs.Ts(tipStr + "所以不能部署", this);
                 return;
@@ -80,7 +80,7 @@ namespace ValroVo
             }
             SetTip("判断已安装文件是否被占用");
             Thread.Sleep(500);
-            if (InstallFileIsUser())
+            if (InstallFileIsInUse())
             {
                 ReTs.Ts(tipStr + "所以不能卸载", this);
                 return;
@@ -92,7 +92,7 @@ namespace ValroVo
 
         private void button_install_Test_Click(object sender, RoutedEventArgs e)
         {
-            if (InstallFileIsUser())
+            if (InstallFileIsInUse())
             {
                 ReTs.Ts(tipStr + "所以不能部署", this);
                 return;
@@ -404,7 +404,7 @@ namespace ValroVo
         /// 已安装文件是否被占用
         /// </summary>
         /// <returns></returns>
-        private bool InstallFileIsUser()
+        private bool InstallFileIsInUse()
         {
             string addinsDir = GetThisUserAddinsDir();
             for (int year = 2013; year < 2040; year++)
